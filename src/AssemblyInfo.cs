@@ -1,0 +1,3 @@
+using NetworkAdapterSetup;
+
+[assembly: AssemblyInfo("Comments")]
