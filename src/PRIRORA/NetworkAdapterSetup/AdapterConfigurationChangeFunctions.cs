@@ -82,7 +82,7 @@ namespace PRIRORA.NetworkAdapterSetup
       // Adapter connection
       AdapterConfig adapterConfig = Singleton<NetworkAdapters>.Instance.GetAdapterConfig(ipArgs.UniqueAdapterIdentifier);
       // test-mode override flag useful for IP Remote Assigner debug
-      bool adapterConfigAllowed = adapterConfig != null && (UtilsLib.ProcessUtil.IsInDevelopmentMode || TempestUtils.ProcessUtil.IsOnAConsole || TempestUtils.ProcessUtil.PretendOnAConsole);
+      bool adapterConfigAllowed = adapterConfig != null && (PriroraUtils.ProcessUtil.IsInDevelopmentMode || TempestUtils.ProcessUtil.IsOnAConsole || TempestUtils.ProcessUtil.PretendOnAConsole);
       // Evaluated even when the adapter is not allowed, so the warning can report each reason
       // separately.
       bool ipSettingsStringsValid = IpSettingsStringsValid(ipArgs);

@@ -58,7 +58,7 @@ namespace PRIRORA.NetworkAdapterSetup
                 {NetAdapterId.G, AssignerFunctionLocation.Resident}
             };
 
-        public static AssignerFunctionLocation GetAssignerFunctionLocation(NetAdapterId id)
+        public static AssignerFunctionLocation GetAssignerFunctionLocation(this NetAdapterId id)
         {
             return Options.Options.IsBroadcastFamily ? s_broadcastAdapterFuncLocations[id] : s_liveAdapterFuncLocations[id];
         }
