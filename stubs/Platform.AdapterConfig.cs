@@ -3,7 +3,6 @@
 // nothing touches this machine's network settings.
 using System;
 using PRIRORA.AssignerLib;
-using PRIRORA.NetworkUtils;
 
 namespace PRIRORA.NetworkUtils.Platform
 {

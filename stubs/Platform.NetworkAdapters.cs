@@ -83,10 +83,10 @@ namespace PRIRORA.NetworkUtils.Platform
         public void FinishDetection(params AdapterConfig[] foundAdapters)
         {
             m_adapters.AddRange(foundAdapters.Where(adapter => GetAdapterConfig(adapter.UniqueIdentifier) == null));
+            var knownFoundAdapters = foundAdapters.Select(adapter => GetAdapterConfig(adapter.UniqueIdentifier)).ToList();
             foreach (var adapter in m_adapters)
             {
-                bool found = foundAdapters.Any(foundAdapter => string.Equals(foundAdapter.UniqueIdentifier,
-                    adapter.UniqueIdentifier, StringComparison.OrdinalIgnoreCase));
+                bool found = knownFoundAdapters.Contains(adapter);
                 adapter.HardwareDetected = found;
                 adapter.AvailableForUse = found;
                 if (!found)

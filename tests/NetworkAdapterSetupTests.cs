@@ -177,6 +177,7 @@ namespace PRIRORA.NetworkAdapterSetup.Tests
         {
             Start(m_adapters);
             const string notCompleted = "Could not complete an IP settings change on {0}({1}) interface";
+            string clientNotCompleted = string.Format(notCompleted, "eth3", "Client");
 
             void AssertRefused(int adapter, string ipAddress, params string[] errors)
             {
@@ -190,14 +191,14 @@ namespace PRIRORA.NetworkAdapterSetup.Tests
                 Assert.Equal(errors, Messages<ErrorMsgEventArgs>().Skip(errorsShown));
             }
 
-            AssertRefused(3, "127.0.0.5", string.Format(notCompleted, "eth3", "Client"));
+            AssertRefused(3, "127.0.0.5", clientNotCompleted);
             AssertRefused(3, "198.51.100.12", "Cannot set IP address of Client adapter to within the OCP network (198.51.100.1.0/16)",
-                string.Format(notCompleted, "eth3", "Client"));
+                clientNotCompleted);
             AssertRefused(1, "172.31.0.5", "Cannot set IP address of Dante Primary adapter to within the Dante Primary network (172.31.0.0/16)",
                 string.Format(notCompleted, "eth1", "Dante Primary"));
 
             TempestUtils.ProcessUtil.IsOnAConsole = false;
-            AssertRefused(3, "192.168.1.50", string.Format(notCompleted, "eth3", "Client"));
+            AssertRefused(3, "192.168.1.50", clientNotCompleted);
             TempestUtils.ProcessUtil.IsOnAConsole = true;
 
             Options.Options.IsLiveFamily = false;
@@ -205,7 +206,7 @@ namespace PRIRORA.NetworkAdapterSetup.Tests
             Options.Options.IsLiveFamily = true;
 
             Singleton<NetworkAdapters>.Instance.FinishDetection(m_adapters.Take(3).ToArray());
-            AssertRefused(3, "192.168.1.50", string.Format(notCompleted, "eth3", "Client"));
+            AssertRefused(3, "192.168.1.50", clientNotCompleted);
         }
 
         [Fact]
