@@ -77,26 +77,29 @@ namespace PRIRORA.NetworkUtils.Platform
         }
 
         /// <summary>
-        /// (host) One detection pass: new adapters are added, known ones not found are marked not
-        /// detected and not available, then DetectionFinished is raised.
+        /// (host) One detection pass: the adapters found replace known ones of the same identifier and
+        /// make up the binding order; known adapters not found or replaced are marked not detected and
+        /// not available, then DetectionFinished is raised.
         /// </summary>
         public void FinishDetection(params AdapterConfig[] foundAdapters)
         {
-            m_adapters.AddRange(foundAdapters.Where(adapter => GetAdapterConfig(adapter.UniqueIdentifier) == null));
-            var knownFoundAdapters = foundAdapters.Select(adapter => GetAdapterConfig(adapter.UniqueIdentifier)).ToList();
-            foreach (var adapter in m_adapters)
+            var foundIdentifiers = foundAdapters.Select(adapter => adapter.UniqueIdentifier).ToList();
+            bool Found(string uniqueIdentifier) => foundIdentifiers.Contains(uniqueIdentifier, StringComparer.OrdinalIgnoreCase);
+            var lostAdapters = m_adapters.Except(foundAdapters).ToList();
+            m_adapters.RemoveAll(adapter => Found(adapter.UniqueIdentifier));
+            m_adapters.AddRange(foundAdapters);
+            m_adapterUtils.BindingOrder.RemoveAll(uniqueIdentifier => !Found(uniqueIdentifier));
+            m_adapterUtils.BindingOrder.AddRange(foundIdentifiers.Where(uniqueIdentifier =>
+                !m_adapterUtils.BindingOrder.Contains(uniqueIdentifier, StringComparer.OrdinalIgnoreCase)).ToList());
+            foreach (var adapter in foundAdapters)
             {
-                bool found = knownFoundAdapters.Contains(adapter);
-                adapter.HardwareDetected = found;
-                adapter.AvailableForUse = found;
-                if (!found)
-                {
-                    m_adapterUtils.BindingOrder.Remove(adapter.UniqueIdentifier);
-                }
-                else if (!m_adapterUtils.BindingOrder.Contains(adapter.UniqueIdentifier))
-                {
-                    m_adapterUtils.BindingOrder.Add(adapter.UniqueIdentifier);
-                }
+                adapter.HardwareDetected = true;
+                adapter.AvailableForUse = true;
+            }
+            foreach (var adapter in lostAdapters)
+            {
+                adapter.HardwareDetected = false;
+                adapter.AvailableForUse = false;
             }
             DetectionFinished?.Invoke(this, EventArgs.Empty);
         }

@@ -133,6 +133,18 @@ namespace PRIRORA.NetworkAdapterSetup.Tests
                 (adapters[1].ConnectionName, adapters[1].Mode, adapters[1].IpAddress, adapters[1].SubnetMask, adapters[1].Gateway));
             var leds = ((AdaptersConnectionStatusListValueEventArgs)Shown("AdaptersConnectionStatusList")).AdapterConnectionStatusData;
             Assert.All(leds, led => Assert.Same(LedValueEventArgs.On, led.LedValue));
+
+            // A disconnection drops the adapter; a reconnection brings new adapter instances.
+            Singleton<NetworkAdapters>.Instance.FinishDetection(m_adapters.Take(3).ToArray());
+            adapters = ((IpSettingsListValueEventArgs)Shown("AdaptersList")).AdapterSettingsData;
+            Assert.Equal(new[] { "eth0", "eth1", "eth2" }, adapters.Select(adapter => adapter.UniqueAdapterIdentifier));
+            leds = ((AdaptersConnectionStatusListValueEventArgs)Shown("AdaptersConnectionStatusList")).AdapterConnectionStatusData;
+            Assert.Equal(new[] { "eth0", "eth1", "eth2" }, leds.Select(led => led.AdapterIdentifier));
+            var reconnected = Program.ConsoleAdapters();
+            Singleton<NetworkAdapters>.Instance.FinishDetection(reconnected);
+            reconnected[3].SetMediaConnectionStatus(false);
+            leds = ((AdaptersConnectionStatusListValueEventArgs)Shown("AdaptersConnectionStatusList")).AdapterConnectionStatusData;
+            Assert.Equal(new[] { LedStatus.On, LedStatus.On, LedStatus.On, LedStatus.Off }, leds.Select(led => led.LedValue.Status));
         }
 
         [Fact]
@@ -219,6 +231,12 @@ namespace PRIRORA.NetworkAdapterSetup.Tests
 
             Assert.Equal("192.168.1.50", m_adapters[3].IpAddress);
             Assert.Contains("Cannot set IP address of Client adapter to within the OCP network (198.51.100.1.0/16)", Messages<ErrorMsgEventArgs>());
+
+            // Without embedded network hardware no role is tracked, so the OCP Primary adapter is unknown.
+            TempestUtils.ProcessUtil.HasEmbeddedNetworkHardware = false;
+            new AdapterConfigurationChangeFunctions();
+            Request(m_adapters[3], AdapterAddressMode.Fixed, "192.168.1.60");
+            Assert.Equal("192.168.1.50", m_adapters[3].IpAddress);
         }
 
         [Fact]

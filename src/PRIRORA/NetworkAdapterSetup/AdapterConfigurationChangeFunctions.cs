@@ -39,8 +39,8 @@ namespace PRIRORA.NetworkAdapterSetup
     private readonly AdapterSettingsConfigurationListAssignerFunction m_adapterSettingsListFunction;
     private readonly ReadOnlyAdapterConnectionStatusListAssignerFunction m_adaptersConnectionStatusFunction;
     /// <summary>
-    /// Stays null unless the LIVE hardware branch of the constructor creates it, so any lookup into
-    /// it needs that branch to have run.
+    /// Stays null unless the LIVE hardware branch of the constructor creates it; lookups into it
+    /// then give null.
     /// </summary>
     private readonly Dictionary<NetAdapterId, string> m_selectedAdaptersUniqueIds;
     
@@ -132,9 +132,8 @@ namespace PRIRORA.NetworkAdapterSetup
       // do not allow OCP net to be changed to match other configured networks (SOLSA/USN/dante/client)
       AdapterConfig ocpPrimaryConfig = Singleton<NetworkAdapters>.Instance.GetAdapterConfig(NetAdapterId.OcpPrimary);
       // If no config exists for the adapter, the identifier chosen on the surface selection
-      // control is used; on non-LIVE hardware the dictionary is null, so this branch needs the
-      // LIVE selection controls.
-      string ocpPrimaryUniqueIdentifier = ocpPrimaryConfig == null ? m_selectedAdaptersUniqueIds[NetAdapterId.OcpPrimary] : ocpPrimaryConfig.UniqueIdentifier;
+      // control is used; without the LIVE selection controls it is null, so unavailable.
+      string ocpPrimaryUniqueIdentifier = ocpPrimaryConfig == null ? m_selectedAdaptersUniqueIds?[NetAdapterId.OcpPrimary] : ocpPrimaryConfig.UniqueIdentifier;
 
       // Empty means no adapter has been chosen for that role yet, so the request is refused
       // instead of being compared against nothing.
@@ -177,7 +176,7 @@ namespace PRIRORA.NetworkAdapterSetup
       // Check DantePrimary
       AdapterConfig danteConfigPrimary = Singleton<NetworkAdapters>.Instance.GetAdapterConfig(NetAdapterId.DantePrimary);
       // Same fallback to the surface selection as for OCP Primary.
-      string danteConfigUniqueIdentifierPrimary = danteConfigPrimary == null ? m_selectedAdaptersUniqueIds[NetAdapterId.DantePrimary] : danteConfigPrimary.UniqueIdentifier;
+      string danteConfigUniqueIdentifierPrimary = danteConfigPrimary == null ? m_selectedAdaptersUniqueIds?[NetAdapterId.DantePrimary] : danteConfigPrimary.UniqueIdentifier;
 
       if (string.IsNullOrEmpty(danteConfigUniqueIdentifierPrimary))
       {
@@ -202,7 +201,7 @@ namespace PRIRORA.NetworkAdapterSetup
 
       // Check DanteSecondary
       AdapterConfig danteConfigSecondary = Singleton<NetworkAdapters>.Instance.GetAdapterConfig(NetAdapterId.DanteSecondary);
-      string danteConfigUniqueIdentifierSecondary = danteConfigSecondary == null ? m_selectedAdaptersUniqueIds[NetAdapterId.DanteSecondary] : danteConfigSecondary.UniqueIdentifier;
+      string danteConfigUniqueIdentifierSecondary = danteConfigSecondary == null ? m_selectedAdaptersUniqueIds?[NetAdapterId.DanteSecondary] : danteConfigSecondary.UniqueIdentifier;
 
       if (string.IsNullOrEmpty(danteConfigUniqueIdentifierSecondary))
       {
@@ -244,6 +243,7 @@ namespace PRIRORA.NetworkAdapterSetup
 
     private void AdapterConfigOnAvailabilityChanged(object sender, AdapterAvailabilityEventArgs e)
     {
+      CreateCurrentSetup();
       // When availability changes, critical OS errors are reported for every tracked adapter, not
       // only the one that raised the event.
       foreach (AdapterConfig config in m_adaptersConfiguration)
@@ -254,6 +254,7 @@ namespace PRIRORA.NetworkAdapterSetup
         }
       }
       SendCurrentIpConfigurationSetup();
+      SendCurrentConnectionSetup();
     }
 
     private void AdapterConfigOnAdapterSettingsError(object sender, string systemSettingError)
