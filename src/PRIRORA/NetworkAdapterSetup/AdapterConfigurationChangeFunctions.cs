@@ -158,8 +158,8 @@ namespace PRIRORA.NetworkAdapterSetup
         return true;
       }
 
-      int lastIpSubnetCharacter = Int32.Parse(e.IpAddress.Substring(e.IpAddress.LastIndexOf('.') + 1));
-      bool ipSubnetIsInInvalidRange = lastIpSubnetCharacter >= LIVE_INVALID_IP_RANGE_MIN && lastIpSubnetCharacter <= LIVE_INVALID_IP_RANGE_MAX;
+      int lastIpAddressOctet = Int32.Parse(e.IpAddress.Substring(e.IpAddress.LastIndexOf('.') + 1));
+      bool ipSubnetIsInInvalidRange = lastIpAddressOctet >= LIVE_INVALID_IP_RANGE_MIN && lastIpAddressOctet <= LIVE_INVALID_IP_RANGE_MAX;
 
       string invalidIpMessage = "." + LIVE_INVALID_IP_RANGE_MIN.ToString() + "/" + LIVE_INVALID_IP_RANGE_MAX.ToString();
 
@@ -331,21 +331,21 @@ namespace PRIRORA.NetworkAdapterSetup
       {
         foreach (AdapterConfig adapterConfig in m_adaptersConfiguration)
         {
-          AdapterConnectionStatusLedValueEventArgs ipSettingsValueEventArgs = new AdapterConnectionStatusLedValueEventArgs();
+          AdapterConnectionStatusLedValueEventArgs connectionStatusValueEventArgs = new AdapterConnectionStatusLedValueEventArgs();
 
           if (adapterConfig != null)
           {
             s_trace.TraceEvent(TraceEventType.Verbose, 0, "SendCurrentConnectionSetup: sending configuration for {0}", adapterConfig.UniqueIdentifier);
-            ipSettingsValueEventArgs.SetLedValueEventArgs(adapterConfig.CurrentHwSettings.BoolMediaConnectionStatus ? LedValueEventArgs.On : LedValueEventArgs.Off);
-            ipSettingsValueEventArgs.SetAdapterIdentifier(adapterConfig.UniqueIdentifier);
+            connectionStatusValueEventArgs.SetLedValueEventArgs(adapterConfig.CurrentHwSettings.BoolMediaConnectionStatus ? LedValueEventArgs.On : LedValueEventArgs.Off);
+            connectionStatusValueEventArgs.SetAdapterIdentifier(adapterConfig.UniqueIdentifier);
           }
           else
           {
             s_trace.TraceEvent(TraceEventType.Warning, 0, "SendCurrentConnectionSetup: adapter configuration is null. Sending default AdapterConnectionStatusLedValueEventArgs");
-            ipSettingsValueEventArgs.SetAdapterIdentifier("Unknown");
-            ipSettingsValueEventArgs.SetLedValueEventArgs(LedValueEventArgs.Off);
+            connectionStatusValueEventArgs.SetAdapterIdentifier("Unknown");
+            connectionStatusValueEventArgs.SetLedValueEventArgs(LedValueEventArgs.Off);
           }
-          list.Add(ipSettingsValueEventArgs);
+          list.Add(connectionStatusValueEventArgs);
         }
       }
       catch (Exception e)
@@ -494,11 +494,11 @@ namespace PRIRORA.NetworkAdapterSetup
     {
       // Controls are created in adapter priority order; each role gets one selection control named
       // "<id> AdapterSelection".
-      NetAdapterId[] enumValues = NetAdapterIdUtils.GetAdapterPriorityOrder();
+      NetAdapterId[] adapterPriorityOrder = NetAdapterIdUtils.GetAdapterPriorityOrder();
 
-      for (int i = 0; i < enumValues.Length; i++)
+      for (int i = 0; i < adapterPriorityOrder.Length; i++)
       {
-        NetAdapterId networkElement = enumValues[i];
+        NetAdapterId networkElement = adapterPriorityOrder[i];
 
         // Roles listed in the network setup appear on the surface; the others use the location
         // that their id gives.

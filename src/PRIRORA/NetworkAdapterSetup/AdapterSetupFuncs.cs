@@ -75,24 +75,24 @@ namespace PRIRORA.NetworkAdapterSetup
         /// </summary>
         public void UpdateAdapterSelection()
         {
-            var TextValueEventArgs = new TextValueEventArgs(
+            var textValueEventArgs = new TextValueEventArgs(
                 m_adapterUtils.GetCurrentSavedAdapter(m_id)?.GetAdapterUniqueIdentifier()
                  ?? string.Empty);
 
             // While nothing has been displayed yet, the update always goes through.
             if (m_adapterNameSelectionFunction.LastDisplayedValue != null &&
-                TextValueEventArgs.Equals(m_adapterNameSelectionFunction.LastDisplayedValue))
+                textValueEventArgs.Equals(m_adapterNameSelectionFunction.LastDisplayedValue))
             {
                 s_trace.TraceEvent(TraceEventType.Verbose,
                     "UpdateAdapterSelection: nothing to update for {0}", m_id);
             }
             else
             {
-                AdapterSelectionChange(TextValueEventArgs.TxtValue);
+                AdapterSelectionChange(textValueEventArgs.TxtValue);
 
                 s_trace.TraceEvent(TraceEventType.Information,
                     "UpdateAdapterSelection: \"{0} AdapterSelection\" updated with {1}",
-                    m_id, TextValueEventArgs.TxtValue);
+                    m_id, textValueEventArgs.TxtValue);
 
             }
         }

@@ -22,14 +22,14 @@ namespace PRIRORA.NetworkAdapterSetup
         /// Moves the handler from the previous validation object to the new one, so only the latest
         /// object drives the display. A null argument would throw when the handler is attached.
         /// </summary>
-        public void AssignAdapterSubnetValidationSetup(AdapterSubnetValidation asnv)
+        public void AssignAdapterSubnetValidationSetup(AdapterSubnetValidation adapterSubnetValidation)
         {
             if (m_adapterSubnetValidation != null)
             {
                 m_adapterSubnetValidation.IpSubnetIsClashingChange -= OnIpSubnetIsClashingChange;
             }
 
-            m_adapterSubnetValidation = asnv;
+            m_adapterSubnetValidation = adapterSubnetValidation;
             m_adapterSubnetValidation.IpSubnetIsClashingChange += OnIpSubnetIsClashingChange;
         }
 

@@ -182,7 +182,7 @@ namespace PRIRORA.NetworkAdapterSetup
             // adapter are kept.
             ipSettingsEventArgs.AdapterSettingsData.ForEach(arg =>
             {
-                var util = new AdapterSubnetValidationInformation
+                var adapterInformation = new AdapterSubnetValidationInformation
                 {
                     ConfigurationErrorString = arg.ConfigurationErrorString,
                     IpAddress = arg.IpAddress,
@@ -191,11 +191,11 @@ namespace PRIRORA.NetworkAdapterSetup
 
                 if (m_latestNetworkAdaptersInfo.ContainsKey(arg.UniqueAdapterIdentifier))
                 {
-                    m_latestNetworkAdaptersInfo[arg.UniqueAdapterIdentifier] = util;
+                    m_latestNetworkAdaptersInfo[arg.UniqueAdapterIdentifier] = adapterInformation;
                 }
                 else
                 {
-                    m_latestNetworkAdaptersInfo.Add(arg.UniqueAdapterIdentifier, util);
+                    m_latestNetworkAdaptersInfo.Add(arg.UniqueAdapterIdentifier, adapterInformation);
                 }
             });
 

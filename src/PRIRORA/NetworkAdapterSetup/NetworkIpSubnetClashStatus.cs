@@ -60,15 +60,14 @@ namespace PRIRORA.NetworkAdapterSetup
 
         private void UpdateStatusFunction()
         {
-            // Despite its name, this flag is true when any adapter reports a clash; the combined
-            // LED starts off.
-            var isValid = false;
+            // True when any adapter reports a clash; the combined LED starts off.
+            var isClashing = false;
             foreach (var controlInfo in m_assignerControlInfos)
             {
-                isValid = isValid || Equals(controlInfo.LastValue, LedValueEventArgs.On);
+                isClashing = isClashing || Equals(controlInfo.LastValue, LedValueEventArgs.On);
             }
 
-            m_statusFunction.SendToDisplays(isValid ? LedValueEventArgs.On : LedValueEventArgs.Off);
+            m_statusFunction.SendToDisplays(isClashing ? LedValueEventArgs.On : LedValueEventArgs.Off);
         }
 
         private readonly ReadonlyLedAssignerFunction m_statusFunction;

@@ -34,9 +34,9 @@ namespace PRIRORA.NetworkAdapterSetup
 
         void CreateAdapterSetupInstances(IEnumerable<NetAdapterId> adapterIdArray)
         {
-            foreach (NetAdapterId adaptereL in adapterIdArray)
+            foreach (NetAdapterId adapterId in adapterIdArray)
             {
-                m_adapterSetupFunctions.Add(new AdapterSetupFuncs(adaptereL));
+                m_adapterSetupFunctions.Add(new AdapterSetupFuncs(adapterId));
             }
         }
 

@@ -32,7 +32,7 @@ namespace PRIRORA.NetworkAdapterSetup
         {
         }
 
-        public void AssignAdapterSubnetValidationInstance(AdapterSubnetValidation asnv)
+        public void AssignAdapterSubnetValidationInstance(AdapterSubnetValidation adapterSubnetValidation)
         {
             // Unsubscribes the previous source first, or its clash events would keep driving this
             // LED.
@@ -43,7 +43,7 @@ namespace PRIRORA.NetworkAdapterSetup
             }
 
             // The argument must not be null, since the subscription below dereferences it.
-            m_adapterSubnetValidation = asnv;
+            m_adapterSubnetValidation = adapterSubnetValidation;
 
             // When candidate IP gets subnet clashing, we need to display the fact, and stop consuming commands
             m_adapterSubnetValidation.IpSubnetIsClashingChange += OnIpSubnetIsClashingChange;
