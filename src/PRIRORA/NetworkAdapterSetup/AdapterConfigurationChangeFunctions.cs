@@ -411,11 +411,11 @@ namespace PRIRORA.NetworkAdapterSetup
       if (Singleton<NetworkAdapters>.Instance.SolsaAdapters != null)
       {
         // SOLSA adapters take precedence over embedded ones when both are present.
-        availableAdapters = ((AdapterUtils)Singleton<NetworkAdapters>.Instance.SolsaAdapters).AvailableAdaptersUniqueIdentifiers.ToList();
+        availableAdapters = Singleton<NetworkAdapters>.Instance.SolsaAdapters.AvailableAdaptersUniqueIdentifiers.ToList();
       }
       else if (Singleton<NetworkAdapters>.Instance.EmbeddedAdapters != null)
       {
-        availableAdapters = ((AdapterUtils)Singleton<NetworkAdapters>.Instance.EmbeddedAdapters).AvailableAdaptersUniqueIdentifiers.ToList();
+        availableAdapters = Singleton<NetworkAdapters>.Instance.EmbeddedAdapters.AvailableAdaptersUniqueIdentifiers.ToList();
       }
       else
       {
@@ -441,9 +441,7 @@ namespace PRIRORA.NetworkAdapterSetup
         // the adapter was on DHCP, only the mode switches to fixed.
         if (!object.Equals(args.IpAddress, adapterConfig.IpAddress) || !object.Equals(args.SubnetMask, adapterConfig.SubNetmask))
         {
-          bool ipStringAsNumber;
-          bool maskStringAsNumber;
-          adapterConfig.SetFixedMode(IpAddressUtils.GetValidatedIpString(args.IpAddress, out ipStringAsNumber), IpAddressUtils.GetValidatedIpString(args.SubnetMask, out maskStringAsNumber), true);
+          adapterConfig.SetFixedMode(IpAddressUtils.GetValidatedIpString(args.IpAddress, out _), IpAddressUtils.GetValidatedIpString(args.SubnetMask, out _), true);
         }
         else if (adapterConfig.DhcpMode)
         {
